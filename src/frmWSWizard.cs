@@ -467,6 +467,7 @@ namespace Elmerio.TD.Compiler.TDWS
             wrapperGenerator.WSDLPath = txtWSDLPath.Text;
             wrapperGenerator.OutputPath = txtOutputPath.Text;
             wrapperGenerator.AssemblyName = txtAssemblyName.Text;
+            wrapperGenerator.AXLName = txtAXLName.Text;
             wrapperGenerator.TargetNamespace = txtInteropnamespace.Text;
 
             //if the logins are filled in, we will access the wsdl at a secure server
