@@ -273,6 +273,7 @@ namespace Elmerio.TD.Compiler.TDWS
                 txtOutputPath.Text = dlg.SelectedPath;
             }
 
+            dlg.Dispose();
             dlg = null;
         }
         #endregion
