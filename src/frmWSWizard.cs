@@ -182,7 +182,7 @@ namespace Elmerio.TD.Compiler.TDWS
                 //strip the query
                 if (strTemp.IndexOf("?") > -1)
                 {
-                    strTemp = strTemp.Substring(0, (0 + strTemp.LastIndexOf("?")));
+                    strTemp = strTemp.Substring(0, strTemp.LastIndexOf("?"));
                 }
 
                 //suggest assembly name
@@ -221,7 +221,7 @@ namespace Elmerio.TD.Compiler.TDWS
             dlg.Filter = "Web Services Description Language|*.wsdl";
 
             //show the window, and if a file is selected, display it in the textbox
-            if (dlg.ShowDialog((Window)this) == true)
+            if (dlg.ShowDialog(this) == true)
             {
                 // Setting Text raises TextChanged, which re-evaluates the Next button.
                 txtWSDLPath.Text = dlg.FileName;
