@@ -157,7 +157,7 @@ namespace Elmerio.TD.Compiler.TDWS
 
             string strTemp = "";
 
-            if ((txtWSDLPath.Text != ""))
+            if (txtWSDLPath.Text != "")
             {
                 strTemp = txtWSDLPath.Text;
 
@@ -268,7 +268,7 @@ namespace Elmerio.TD.Compiler.TDWS
             source = System.Windows.PresentationSource.FromVisual(this) as System.Windows.Interop.HwndSource;
             win = new OldWindow(source.Handle);
 
-            if ((dlg.ShowDialog(win) == System.Windows.Forms.DialogResult.OK))
+            if (dlg.ShowDialog(win) == System.Windows.Forms.DialogResult.OK)
             {
                 txtOutputPath.Text = dlg.SelectedPath;
             }
@@ -450,7 +450,7 @@ namespace Elmerio.TD.Compiler.TDWS
         internal void InitializeGenerator()
         {
             //verify that the directory exists
-            if ((!System.IO.Directory.Exists(txtOutputPath.Text)))
+            if (!System.IO.Directory.Exists(txtOutputPath.Text))
             {
                 throw new Exception("Output path doesn't exist");
             }
@@ -472,7 +472,7 @@ namespace Elmerio.TD.Compiler.TDWS
             wrapperGenerator.TargetNamespace = txtInteropnamespace.Text;
 
             //if the logins are filled in, we will access the wsdl at a secure server
-            if ((txtLoginID.Text != ""))
+            if (txtLoginID.Text != "")
             {
                 //user name and password
                 wrapperGenerator.ServerUserID = txtLoginID.Text;
