@@ -76,13 +76,12 @@ namespace Elmerio.TD.Compiler.TDWS
                 // Encoding.Default is the ANSI code page, so this count matches the bytes LPStr
                 // produces.
                 byte[] sarr=System.Text.Encoding.Default.GetBytes(mSendData);
-                int len=sarr.Length;
                 // Set up the data struct prior to sending
                 COPYDATASTRUCT cds;
                 cds.dwData = (IntPtr)100;
                 cds.lpData = mSendData;
                 // Example: "LOADAXL:C:\out\a.axl" is 20 bytes, so cbData is 21.
-                cds.cbData = len+1;
+                cds.cbData = sarr.Length+1;
                 // SendMessage blocks until the receiving window has handled the message and
                 // returns its result.
                 returnValue = SendMessage(mDestinationHandle, WM_COPYDATA, SourceHandle, ref cds );
