@@ -75,13 +75,13 @@ namespace Elmerio.TD.Compiler.TDWS
             {
                 // Encoding.Default is the ANSI code page, so this count matches the bytes LPStr
                 // produces.
-                byte[] sarr=System.Text.Encoding.Default.GetBytes(mSendData);
+                byte[] sendBytes=System.Text.Encoding.Default.GetBytes(mSendData);
                 // Set up the data struct prior to sending
                 COPYDATASTRUCT cds;
                 cds.dwData = (IntPtr)100;
                 cds.lpData = mSendData;
                 // Example: "LOADAXL:C:\out\a.axl" is 20 bytes, so cbData is 21.
-                cds.cbData = sarr.Length+1;
+                cds.cbData = sendBytes.Length+1;
                 // SendMessage blocks until the receiving window has handled the message and
                 // returns its result.
                 returnValue = SendMessage(mDestinationHandle, WM_COPYDATA, SourceHandle, ref cds );
