@@ -57,7 +57,7 @@ namespace Elmerio.TD.Compiler.TDWS
                     canvasStep1.Visibility = Visibility.Visible;
                     btnNext.Content = "Next";
                     wizardStep = 1;
-                    SetNextButtonVisibility();
+                    SetNextButtonEnabled();
                     Title = "Web Services Wizard - Step 1 of 2";
                     break;
                 default:
@@ -83,7 +83,7 @@ namespace Elmerio.TD.Compiler.TDWS
                     Title = "Web Services Wizard - Step 2 of 2";
                     // This must come after wizardStep is set to 2, so it checks the step 2 fields
                     // rather than the WSDL path.
-                    SetNextButtonVisibility();
+                    SetNextButtonEnabled();
                     txtOutputPath.Focus();
                     break;
                 case 2:
@@ -122,7 +122,7 @@ namespace Elmerio.TD.Compiler.TDWS
         /// <summary>
         /// ensures that the next button isn't activated inappropriately
         /// </summary>
-        private void SetNextButtonVisibility()
+        private void SetNextButtonEnabled()
         {
             switch (wizardStep)
             {
@@ -148,7 +148,7 @@ namespace Elmerio.TD.Compiler.TDWS
         private void txtWSDLPath_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
             //set next button appropriately
-            SetNextButtonVisibility();
+            SetNextButtonEnabled();
         }
 
         private void InitializeOutputFields()
@@ -244,7 +244,7 @@ namespace Elmerio.TD.Compiler.TDWS
         private void txtOutputPath_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
             //set next button appropriately
-            SetNextButtonVisibility();
+            SetNextButtonEnabled();
         }
 
         /// <summary>
@@ -325,7 +325,7 @@ namespace Elmerio.TD.Compiler.TDWS
         private void txtAssemblyName_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
             //set next button appropriately
-            SetNextButtonVisibility();
+            SetNextButtonEnabled();
         }
         #endregion
 
@@ -339,7 +339,7 @@ namespace Elmerio.TD.Compiler.TDWS
         private void txtAXLName_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
             //set next button appropriately
-            SetNextButtonVisibility();
+            SetNextButtonEnabled();
         }
         #endregion
 
@@ -353,7 +353,7 @@ namespace Elmerio.TD.Compiler.TDWS
         private void txtInteropnamespace_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
             //set next button appropriately
-            SetNextButtonVisibility();
+            SetNextButtonEnabled();
         }
 
         #endregion
