@@ -155,54 +155,54 @@ namespace Elmerio.TD.Compiler.TDWS
         {
             //initializes the output fields based upon the wsdl path
 
-            string strTemp = "";
+            string strBaseName = "";
 
             if (txtWSDLPath.Text != "")
             {
-                strTemp = txtWSDLPath.Text;
+                strBaseName = txtWSDLPath.Text;
 
                 //strip the directory part
-                if (strTemp.IndexOf("/") > -1)
+                if (strBaseName.IndexOf("/") > -1)
                 {
                     // When the text contains "/", backslashes are not looked at. A path ending in
                     // the separator leaves an empty name, giving ".dll" and ".axl".
-                    strTemp = strTemp.Substring(strTemp.LastIndexOf("/") + 1);
+                    strBaseName = strBaseName.Substring(strBaseName.LastIndexOf("/") + 1);
                 }
-                else if (strTemp.IndexOf(@"\") > -1)
+                else if (strBaseName.IndexOf(@"\") > -1)
                 {
-                    strTemp = strTemp.Substring(strTemp.LastIndexOf(@"\") + 1);
+                    strBaseName = strBaseName.Substring(strBaseName.LastIndexOf(@"\") + 1);
                 }
 
                 //strip the extension
-                if (strTemp.IndexOf(".") > -1)
+                if (strBaseName.IndexOf(".") > -1)
                 {
-                    strTemp = strTemp.Substring(0, strTemp.LastIndexOf("."));
+                    strBaseName = strBaseName.Substring(0, strBaseName.LastIndexOf("."));
                 }
 
                 //strip the query
-                if (strTemp.IndexOf("?") > -1)
+                if (strBaseName.IndexOf("?") > -1)
                 {
-                    strTemp = strTemp.Substring(0, strTemp.LastIndexOf("?"));
+                    strBaseName = strBaseName.Substring(0, strBaseName.LastIndexOf("?"));
                 }
 
                 //suggest assembly name
                 if (txtAssemblyName.Text == "")
                 {
                     // Suggestions never overwrite a value the user has entered.
-                    txtAssemblyName.Text = strTemp + ".dll";
+                    txtAssemblyName.Text = strBaseName + ".dll";
                 }
 
                 //suggest axl name
                 if (txtAXLName.Text == "")
                 {
-                    txtAXLName.Text = strTemp + ".axl";
+                    txtAXLName.Text = strBaseName + ".axl";
                 }
 
                 //suggest interop 
                 if (txtInteropnamespace.Text == "")
                 {
                     //namespaces cannot contain dashes
-                    txtInteropnamespace.Text = strTemp.Replace("-", "_");
+                    txtInteropnamespace.Text = strBaseName.Replace("-", "_");
                 }
             }
         }
