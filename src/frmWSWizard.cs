@@ -233,7 +233,7 @@ namespace Elmerio.TD.Compiler.TDWS
 
         #endregion
 
-        #region "cmdOutputPath"
+        #region "txtOutputPath"
 
 
         /// <summary>
